@@ -1,0 +1,36 @@
+using System;
+
+namespace SOLNONEX.COT.Shared
+{
+    public class Bracket
+    {
+        private object tolLock;
+        public int targetPosition;
+        public double tolerance;
+        public bool hasImage;
+        public string imagePath;
+        public bool hasHelp;
+        public string helpPath;
+        public bool complete;
+        public int GetTargetPosition()
+        {
+            lock (tolLock) { return targetPosition; }
+        }
+        public void SetTargetPosition(int target)
+        {
+            lock (tolLock) { targetPosition = target; }
+        }
+        public Bracket()
+        {
+            this.tolLock = new Object();
+
+            targetPosition = 0;
+            tolerance = 0;
+            hasHelp = false;
+            hasImage = false;
+            imagePath = "";
+            helpPath = "";
+            complete = false;
+        }
+    }
+}
