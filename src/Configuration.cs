@@ -15,6 +15,7 @@ namespace SOLNONEX.COT.Shared
         public List<Product> products;
         public string location;
         private ExcelInterface excelinterface;
+        private PasswordExcelInterface passwordinterface;
 
         // This setting is saved together with the primary configuration
         public string name;
@@ -103,12 +104,19 @@ namespace SOLNONEX.COT.Shared
             for (int p = 0; p < machines.Count; p++)
             {
                 machines[p].brackets.RemoveAt(productID);
+                // keep a bracket list for every product position
+                machines[p].brackets.Add(new List<Bracket>());
+                machines[p].updateBracketCount(machines[p].bracketCount);
             }
         }
 
         public bool save()
         {
             if (!this.excelinterface.saveConfiguration(this))
+            {
+                return false;
+            }
+            if (!this.passwordinterface.savePasscodes(this.adminpasscode, this.userpasscode))
             {
                 return false;
             }
@@ -209,6 +217,9 @@ namespace SOLNONEX.COT.Shared
             temp.Close();
 
             excelinterface = new ExcelInterface(null);
+            passwordinterface = new PasswordExcelInterface(location);
+            userpasscode = passwordinterface.getUserPassword();
+            adminpasscode = passwordinterface.getAdminPassword();
         }
 
         public void loadExistingConfiguration(bool static_configuration = false)
@@ -270,6 +281,9 @@ namespace SOLNONEX.COT.Shared
             checklist_path = Path.Combine(location, Statics.InstructionSubDir, Statics.DefaultReferenceProcedureName);
 
             this.excelinterface = new ExcelInterface(Path.Combine(this.location, Statics.DataSubDir, Statics.ExcelFile));
+            this.passwordinterface = new PasswordExcelInterface(this.location);
+            this.userpasscode = this.passwordinterface.getUserPassword();
+            this.adminpasscode = this.passwordinterface.getAdminPassword();
             this.machines = new List<Machine>();
             this.products = new List<Product>();
 
