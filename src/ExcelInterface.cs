@@ -28,6 +28,7 @@ namespace SOLNONEX.COT.Shared
             {
                 this.path = Path.Combine(Statics.TempLocation, Statics.DataSubDir, Statics.ExcelFile);
                 this.currentWorkbook = new XSSFWorkbook();
+                this.currentWorkbook.CreateSheet(Statics.SheetName);
             }
             else
             {

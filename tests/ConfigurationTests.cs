@@ -162,15 +162,21 @@ namespace SOLNONEX.COT.Shared.Tests
 
             Assert.Null(loaded.name);
             Assert.Equal(2, loaded.products.Count);
+
+            // a folder without its workbook loads default machines and no products
+            File.Delete(Path.Combine(plain, "Data", "book11.mid"));
+            loaded = new Configuration(plain);
+            Assert.Equal("Machine 5", loaded.machines[4].name);
+            Assert.Empty(loaded.products);
         }
 
         [Fact]
         public void QuickSaveWritesOneValueToTheWorkbook()
         {
             Configuration config = edited();
-            // a new workbook has no sheet yet: the error comes back, nothing is thrown
-            Assert.False(string.IsNullOrEmpty(config.update_target_pos(0, 0, 0, 1)));
-            Assert.False(string.IsNullOrEmpty(config.update_tolerance(0, 0, 0, 1)));
+            // a new workbook already has its sheet
+            Assert.Null(config.update_target_pos(0, 0, 0, 1));
+            Assert.Null(config.update_tolerance(0, 0, 0, 1));
             config.save();
 
             Assert.Null(config.update_target_pos(0, 1, 2, 888));
