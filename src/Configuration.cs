@@ -328,12 +328,12 @@ namespace SOLNONEX.COT.Shared
                 if (!finf.Name.Contains(Statics.ImageFilePrefix)) { continue; }
 
                 // convert the filename to a bracket index
-                int bracketination;
-                if (!int.TryParse(finf.Name.ToLower().Replace("location-", "").Replace(Statics.ImageFileExtension, ""), out bracketination)) continue;
-                bracketination -= 1; // because zero-based vs. one-based
-                if (bracketination >= 0 && bracketination < this.hasImageFile.Length)
+                int bracketindex;
+                if (!int.TryParse(finf.Name.ToLower().Replace("location-", "").Replace(Statics.ImageFileExtension, ""), out bracketindex)) continue;
+                bracketindex -= 1; // because zero-based vs. one-based
+                if (bracketindex >= 0 && bracketindex < this.hasImageFile.Length)
                 {
-                    this.hasImageFile[bracketination] = true;
+                    this.hasImageFile[bracketindex] = true;
                 }
             }
 
@@ -348,12 +348,12 @@ namespace SOLNONEX.COT.Shared
                 if (!finf.Name.Contains(Statics.InstructionFilePrefix)) { continue; }
 
                 // Evaluate indexing
-                int bracketination;
-                if (!int.TryParse((finf.Name.ToLower().Replace("text-", "").Replace(".rtf", "")), out bracketination)) continue;
-                bracketination -= 1; // because zero-based vs. one-based
-                if (bracketination >= 0 && bracketination < this.hasHelpFile.Length)
+                int bracketindex;
+                if (!int.TryParse(finf.Name.ToLower().Replace("text-", "").Replace(Statics.InstructionFileExtension, ""), out bracketindex)) continue;
+                bracketindex -= 1; // because zero-based vs. one-based
+                if (bracketindex >= 0 && bracketindex < this.hasHelpFile.Length)
                 {
-                    this.hasHelpFile[bracketination] = true;
+                    this.hasHelpFile[bracketindex] = true;
                 }
             }
         }
