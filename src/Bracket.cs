@@ -4,7 +4,7 @@ namespace SOLNONEX.COT.Shared
 {
     public class Bracket
     {
-        private object tolLock;
+        private object targetLock;
         public int targetPosition;
         public double tolerance;
         public bool hasImage;
@@ -14,15 +14,15 @@ namespace SOLNONEX.COT.Shared
         public bool complete;
         public int GetTargetPosition()
         {
-            lock (tolLock) { return targetPosition; }
+            lock (targetLock) { return targetPosition; }
         }
         public void SetTargetPosition(int target)
         {
-            lock (tolLock) { targetPosition = target; }
+            lock (targetLock) { targetPosition = target; }
         }
         public Bracket()
         {
-            this.tolLock = new Object();
+            this.targetLock = new Object();
 
             targetPosition = 0;
             tolerance = 0;
