@@ -135,11 +135,11 @@ namespace SOLNONEX.COT.Shared
 
         // Maximum voltage printed by COT sensor. After this, it is assumed
         // that the battery has been freshly replaced
-        public static readonly double SensorMaxBattery = (double)3.6;
+        public static readonly double SensorMaxBattery = 3.6;
         // Minimum voltage the COT sensor will operate at. Will show sensor battery empty notification when critically low after busy-waiting.
-        public static readonly double MinBatteryVoltage = (double)2.8;
+        public static readonly double MinBatteryVoltage = 2.8;
         // Battery will alert user to switch out for charged battery at this voltage
-        public static readonly double BatteryReplaceVoltage = (double)3.2;
+        public static readonly double BatteryReplaceVoltage = 3.2;
 
         // the amount of milliseconds to wait for a sensor to receive/transmit both the position of a sensor and its encoding
         public static readonly int SensorTimeoutStep = 10;
@@ -157,7 +157,7 @@ namespace SOLNONEX.COT.Shared
         // Used to confirm that a goggle is positioned at a new bracket, eliminating "flicker"
         public static readonly int BracketSelectionFrames = 5;
         #endregion
-        //***********************SENSOR SettingS************************
+        //***********************SENSOR SETTINGS************************
         // Sensor settings and display reference
         public static readonly String[] SensorRefreshSpeeds = { "1 second", "1/2 second" };
 
