@@ -121,8 +121,7 @@ namespace SOLNONEX.COT.Shared
                 return false;
             }
 
-            DateTime date = DateTime.Now;
-            string subdirname = date.ToString(Statics.AltDateFormat) + this.name;
+            string subdirname = DateTime.Now.ToString(Statics.AltDateFormat) + this.name;
 
             if (!Directory.Exists(Path.Combine(Statics.MIDLocation, subdirname)))
             {

@@ -63,9 +63,7 @@ namespace SOLNONEX.COT.Shared
             if (r == null) { return Statics.DefaultAdminPasscode; }
             ICell c = r.GetCell(0);
             if (c == null) { return Statics.DefaultAdminPasscode; }
-            string encstring = c.StringCellValue;
-            int encnum = this.decode(encstring);
-            return encnum.ToString();
+            return this.decode(c.StringCellValue).ToString();
         }
 
         public string getUserPassword()
@@ -76,9 +74,7 @@ namespace SOLNONEX.COT.Shared
             if (r == null) { return Statics.DefaultUserPasscode; }
             ICell c = r.GetCell(0);
             if (c == null) { return Statics.DefaultUserPasscode; }
-            string encstring = c.StringCellValue;
-            int encnum = this.decode(encstring);
-            return encnum.ToString();
+            return this.decode(c.StringCellValue).ToString();
         }
 
         private int decode(string codestring)
@@ -87,8 +83,7 @@ namespace SOLNONEX.COT.Shared
         }
         private string encode(string code)
         {
-            int symbols = int.Parse(code) * 13 - 37;
-            return String.Format("{0:X}", symbols);
+            return String.Format("{0:X}", int.Parse(code) * 13 - 37);
         }
     }
 }
