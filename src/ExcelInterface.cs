@@ -35,10 +35,10 @@ namespace SOLNONEX.COT.Shared
                 // if we have a path, open and read excel file.
 
                 // in a temporary stream
-                using (FileStream location = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
                 {
                     // create workbook using the stream
-                    currentWorkbook = WorkbookFactory.Create(location);
+                    currentWorkbook = WorkbookFactory.Create(stream);
                 }
             }
         }
@@ -133,10 +133,10 @@ namespace SOLNONEX.COT.Shared
                     ICell c = r.CreateCell(CellOffset + bracket, NPOI.SS.UserModel.CellType.Numeric);
                     c.SetCellValue(target_pos);
 
-                    using (FileStream location = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream stream = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                     {
-                        location.SetLength(0);
-                        this.currentWorkbook.Write(location);
+                        stream.SetLength(0);
+                        this.currentWorkbook.Write(stream);
                     }
                     return null;
                 }
@@ -163,10 +163,10 @@ namespace SOLNONEX.COT.Shared
                     ICell c = r.CreateCell(CellOffset + bracket, NPOI.SS.UserModel.CellType.Numeric);
                     c.SetCellValue(tolerance);
 
-                    using (FileStream location = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream stream = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                     {
-                        location.SetLength(0);
-                        this.currentWorkbook.Write(location);
+                        stream.SetLength(0);
+                        this.currentWorkbook.Write(stream);
                     }
                     return null;
                 }
@@ -228,10 +228,10 @@ namespace SOLNONEX.COT.Shared
                     product_row.CreateCell(i, NPOI.SS.UserModel.CellType.String).SetCellValue(currentConfig.products[i].name);
                 }
 
-                using (FileStream location = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
-                    location.SetLength(0);
-                    this.currentWorkbook.Write(location);
+                    stream.SetLength(0);
+                    this.currentWorkbook.Write(stream);
                 }
                 return true;
             }

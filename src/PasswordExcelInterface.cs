@@ -23,10 +23,10 @@ namespace SOLNONEX.COT.Shared
                 admin_row.CreateCell(0, NPOI.SS.UserModel.CellType.String).SetCellValue(this.encode(admin));
                 user_row.CreateCell(0, NPOI.SS.UserModel.CellType.String).SetCellValue(this.encode(user));
 
-                using (FileStream location = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(this.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
-                    location.SetLength(0);
-                    this.currentWorkbook.Write(location);
+                    stream.SetLength(0);
+                    this.currentWorkbook.Write(stream);
                 }
                 return true;
             }
@@ -48,10 +48,10 @@ namespace SOLNONEX.COT.Shared
                 // if we have a path, open and read excel file.
 
                 // in a temporary stream
-                using (FileStream location = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
                 {
                     // create workbook using the stream
-                    currentWorkbook = new XSSFWorkbook(location);
+                    currentWorkbook = new XSSFWorkbook(stream);
                 }
             }
         }
