@@ -101,12 +101,12 @@ namespace SOLNONEX.COT.Shared
         public void removeProduct(int productID)
         {
             products.RemoveAt(productID);
-            for (int p = 0; p < machines.Count; p++)
+            for (int i = 0; i < machines.Count; i++)
             {
-                machines[p].brackets.RemoveAt(productID);
+                machines[i].brackets.RemoveAt(productID);
                 // keep a bracket list for every product position
-                machines[p].brackets.Add(new List<Bracket>());
-                machines[p].updateBracketCount(machines[p].bracketCount);
+                machines[i].brackets.Add(new List<Bracket>());
+                machines[i].updateBracketCount(machines[i].bracketCount);
             }
         }
 
